@@ -79,7 +79,7 @@ public class Creacion : MonoBehaviour
         // Example: "Cat", "Angry", "Fire" as the third model gives "Cat_Angry_Fire3.glb";
         // UtilizarAmigo later loads the file by this name.
         NombredelModelo = sujetoSeleccionado + "_" + adjetivoSeleccionado + "_" + atributoSeleccionado + "" + modelosgenerados + ".glb";
-        person.CrearAmigo(NombredelModelo,atributoSeleccionado,adjetivoSeleccionado, sujetoSeleccionado, id);
+        person.CrearAmigo(NombredelModelo,adjetivoSeleccionado,atributoSeleccionado, sujetoSeleccionado, id);
         descargar.fileName = NombredelModelo;
         descargar.taxID = id;
         descargar.DownloadModelByTaxID();

@@ -13,7 +13,7 @@ public class DescargarRig : MonoBehaviour
     public string apiKey = "TU_API_KEY";
     public string originalModelTaskId;
 
-    private const string url = "https://api.tripo3d.ai/v2/openapi/task";
+    public string url = "https://api.tripo3d.ai/v2/openapi/task";
 
     // ========================= RIG =========================
     public void CrearRig()
