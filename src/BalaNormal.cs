@@ -9,12 +9,12 @@ public class BalaNormal : MonoBehaviour
     public string tagDeInicio;
     public float velocidad = 10f;
 
-    void Update()
+    protected void Update()
     {
         transform.position = transform.position + transform.forward * (velocidad * Time.deltaTime);
     }
 
-    void OnCollisionEnter(Collision collision)
+    protected void OnCollisionEnter(Collision collision)
     {
         Estadisticas stats = collision.gameObject.GetComponent<Estadisticas>();
 
@@ -22,7 +22,12 @@ public class BalaNormal : MonoBehaviour
         if (stats == null || collision.gameObject.CompareTag(tagDeInicio))
             return;
 
-        stats.vida -= danio;
+        Impactar(stats);
         Destroy(this.gameObject);
+    }
+
+    protected virtual void Impactar(Estadisticas stats)
+    {
+        stats.vida -= danio;
     }
 }

@@ -28,7 +28,6 @@ namespace TripoForUnity
     {
         public string endpoint = "https://api.tripo3d.ai/v2/openapi/task";
         public string apiKey = "";
-        public float pollSeconds = 2f;
         public bool modelo;
         public string id_modelo;
 
@@ -59,7 +58,7 @@ namespace TripoForUnity
                     Debug.LogError("Tripo: task " + taskId + " ended as " + status);
                     yield break;
                 }
-                yield return new WaitForSeconds(pollSeconds);
+                yield return new WaitForSeconds(2f);
             }
             id_modelo = taskId;
             modelo = true;
