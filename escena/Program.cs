@@ -28,9 +28,9 @@ c.ConstruirPrompt();
 Console.WriteLine("2. Prompt: " + c.textoPreviewPrompt.text);
 string Archivo() => Path.Combine(Application.persistentDataPath, c.NombredelModelo ?? "");
 for (int i = 0; i < 3000 && !(p.amigos.Length > antes && File.Exists(Archivo())); i++) Engine.Frame();
-if (!File.Exists(Archivo()))
+if (p.amigos.Length == antes || !File.Exists(Archivo()))
 {
-    Console.WriteLine("   No se generó el modelo: ¿está en marcha el servicio Tripo?");
+    Console.WriteLine("   No se creó el amigo o su modelo: ¿palabras que el juego conoce, y el servicio Tripo en marcha?");
     return 1;
 }
 PersonajesManager.PersonajeData nuevo = p.amigos[^1];
