@@ -1,6 +1,8 @@
 using TMPro;
 using UnityEngine;
 
+// Runs before the units' movement scripts, so their Start reads the values copied from persona.
+[DefaultExecutionOrder(-1)]
 public class Estadisticas : MonoBehaviour
 {
     [Header("Stats básicos")]

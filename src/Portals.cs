@@ -47,17 +47,18 @@ public class Portals : MonoBehaviour
         }
 
         // Integer half of the unit's damage: daño 5 costs 2, daño 1 costs nothing.
+        bool enPie = vidaPortal > 0;
         vidaPortal -= (stats.daño/2);
 
         if(vidaPortal <= 0)
         {
             vidaPortal = 0;
             // The portal's own tag decides the outcome: losing the allied portal is defeat, the
-            // enemy one victory.
-            if(this.gameObject.tag == "PortalAmigo")
+            // enemy one victory; only the hit that brings it down decides it.
+            if(enPie && this.gameObject.tag == "PortalAmigo")
             {
                 perder();
-            }else if (this.gameObject.tag == "PortalEnemigo")
+            }else if (enPie && this.gameObject.tag == "PortalEnemigo")
             {
                 ganar();
             }

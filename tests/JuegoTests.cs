@@ -180,6 +180,23 @@ public class JuegoTests
         Assert.Equal(vidaA8s, enemigo.vida);
     }
 
+    // Unity's Start order between a unit's scripts is not defined; here the movement script comes first.
+    [Fact]
+    public void Atributos_NoDependenDelOrdenDeLosScripts()
+    {
+        Escena e = Pelea(null, enemigo: "Land", vidaE: 50);
+        e.enemigo.GetComponent<MovimientoEnemigo>().velocidad = 0;
+        var unidad = new GameObject("Amigo") { tag = "Amigo" };
+        unidad.transform.position = new Vector3(0, 0, 2);
+        var ma = unidad.AddComponent<MovimientoAmigo>();
+        (ma.velocidad, ma.Firepoint, ma.magnetismo) = (0, unidad.transform, e.amigo.GetComponent<MovimientoAmigo>().magnetismo);
+        var s = unidad.AddComponent<Estadisticas>();
+        (s.persona, s.Text_vida, s.Text_Daño) = (unidad.AddComponent<Personaje>(), unidad.AddComponent<TMPro.TextMeshPro>(), unidad.AddComponent<TMPro.TextMeshPro>());
+        (s.persona.vida, s.persona.magico, s.persona.atributo) = (10, 6, "Magnetism");
+        Segundos(2);
+        Assert.Equal(44, Stats(e.enemigo).vida);
+    }
+
     [Theory]
     [InlineData("Water", "Fire", true)]
     [InlineData("Darkness", "Light", false)]

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
@@ -26,6 +26,9 @@ namespace UnityEngine.Networking
         }
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
+
+        // Nothing native to release: HttpClient frees each exchange when it ends.
+        public void Dispose() { }
 
         public void SetRequestHeader(string name, string value) => headers[name] = value;
 

@@ -290,6 +290,13 @@ namespace UnityEngine
         public HeaderAttribute(string header) { }
     }
 
+    [AttributeUsage(AttributeTargets.Class)]
+    public class DefaultExecutionOrder : Attribute
+    {
+        public int order { get; }
+        public DefaultExecutionOrder(int order) => this.order = order;
+    }
+
     /// <summary>The stand-in's loop: Frame() runs one frame of Time.deltaTime as Unity would.</summary>
     public static class Engine
     {
@@ -321,7 +328,8 @@ namespace UnityEngine
         public static void Frame()
         {
             frame++;
-            var live = objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList();
+            var live = objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<MonoBehaviour>())
+                .OrderBy(b => b.GetType().GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0).ToList();
             foreach (MonoBehaviour b in live)
                 if (b.enabled && started.Add(b)) Send(b, "Start");
             foreach (MonoBehaviour b in live)
