@@ -41,14 +41,14 @@ public class TripoModelDownloader : MonoBehaviour
 
     IEnumerator Descargar(string id, string archivo)
     {
-        UnityWebRequest tarea = UnityWebRequest.Get(url + "/" + id);
+        using UnityWebRequest tarea = UnityWebRequest.Get(url + "/" + id);
         tarea.SetRequestHeader("Authorization", "Bearer " + apiKey);
         yield return tarea.SendWebRequest();
         if (Fallo(tarea, "TAREA"))
             yield break;
 
         string modelo = JsonUtility.FromJson<Respuesta>(tarea.downloadHandler.text).data.output.model;
-        UnityWebRequest descarga = UnityWebRequest.Get(modelo);
+        using UnityWebRequest descarga = UnityWebRequest.Get(modelo);
         yield return descarga.SendWebRequest();
         if (Fallo(descarga, "DESCARGA"))
             yield break;
