@@ -77,8 +77,8 @@ public class Escena
         return e;
     }
 
-    static PersonajesManager.StastSujeto Sujeto(string sujeto, int vida, int dano, int magico) =>
-        new PersonajesManager.StastSujeto { sujeto = sujeto, vidaBase = vida, danoBase = dano, poderHabilidadBase = magico };
+    static PersonajesManager.StatsSujeto Sujeto(string sujeto, int vida, int dano, int magico) =>
+        new PersonajesManager.StatsSujeto { sujeto = sujeto, vidaBase = vida, danoBase = dano, poderHabilidadBase = magico };
 
     static PersonajesManager.PersonajeData Enemigo(string nombre, int vida, int dano, int magico, string atributo)
     {

@@ -12,8 +12,8 @@ public class PersonajesManager : MonoBehaviour
     public StatsTipo[] tiposAmigos = new StatsTipo[2];
 
     [Header("Sujetos para AMIGOS")]
-    public StastSujeto[] sujetosAmigos;
-    public StastSujeto[] SujetossEnemigos;
+    public StatsSujeto[] sujetosAmigos;
+    public StatsSujeto[] SujetossEnemigos;
 
     [Header("Tipos para ENEMIGOS (BASE)")]
     public StatsTipo[] tiposEnemigos = new StatsTipo[2];
@@ -45,7 +45,7 @@ public class PersonajesManager : MonoBehaviour
     }
 
     [System.Serializable]
-    public class StastSujeto
+    public class StatsSujeto
     {
         public string sujeto;
         [Header("Stats base")]
@@ -119,7 +119,7 @@ public class PersonajesManager : MonoBehaviour
             tipoSeleccionado.poderHabilidadMax + 1
         );
 
-        StastSujeto sujetoSeleccionado = null;
+        StatsSujeto sujetoSeleccionado = null;
         for (int i = 0; i < sujetosAmigos.Length; i++)
         {
             if (sujetosAmigos[i].sujeto == sujeto)
