@@ -81,8 +81,8 @@ public class Creacion : MonoBehaviour
         NombredelModelo = sujetoSeleccionado + "_" + adjetivoSeleccionado + "_" + atributoSeleccionado + "" + modelosgenerados + ".glb";
         person.CrearAmigo(NombredelModelo,adjetivoSeleccionado,atributoSeleccionado, sujetoSeleccionado, id);
         descargar.fileName = NombredelModelo;
-        descargar.taxID = id;
-        descargar.DownloadModelByTaxID();
+        descargar.taskID = id;
+        descargar.DownloadModelByTaskID();
         crear.enabled = true;
     }
 

@@ -13,7 +13,7 @@ public class TripoModelDownloader : MonoBehaviour
     public string apiKey = "TU_API_KEY";
     public string url = "https://api.tripo3d.ai/v2/openapi/task";
     public string fileName;
-    public string taxID;
+    public string taskID;
 
     [System.Serializable]
     public class Respuesta
@@ -33,10 +33,10 @@ public class TripoModelDownloader : MonoBehaviour
         public string model;
     }
 
-    public void DownloadModelByTaxID()
+    public void DownloadModelByTaskID()
     {
-        // fileName and taxID are read now, so a later generation does not change this download.
-        StartCoroutine(Descargar(taxID, fileName));
+        // fileName and taskID are read now, so a later generation does not change this download.
+        StartCoroutine(Descargar(taskID, fileName));
     }
 
     IEnumerator Descargar(string id, string archivo)
