@@ -78,7 +78,7 @@ public class Creacion : MonoBehaviour
         modelosgenerados++;
         // Example: "Cat", "Angry", "Fire" as the third model gives "Cat_Angry_Fire3.glb";
         // UtilizarAmigo later loads the file by this name.
-        NombredelModelo = sujetoSeleccionado + "_" + adjetivoSeleccionado + "_" + atributoSeleccionado + "" + modelosgenerados + ".glb";
+        NombredelModelo = sujetoSeleccionado + "_" + adjetivoSeleccionado + "_" + atributoSeleccionado + modelosgenerados + ".glb";
         person.CrearAmigo(NombredelModelo,adjetivoSeleccionado,atributoSeleccionado, sujetoSeleccionado, id);
         descargar.fileName = NombredelModelo;
         descargar.taskID = id;
